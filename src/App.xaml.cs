@@ -11,6 +11,8 @@ using Xamarin.Forms.Internals;
 using System.IO;
 using System.Linq;
 using System.Text;
+using Acr.UserDialogs;
+using Xamarin.Forms;
 
 namespace MotorNet
 {
@@ -118,6 +120,13 @@ namespace MotorNet
             builder.RegisterType<GlobalExceptionHandler>().As<IStartable>().AutoActivate().SingleInstance();
 
             return new AutofacContainerExtension(builder);
+        }
+
+        protected override void RegisterTypes(IContainerRegistry containerRegistry)
+        {
+            containerRegistry.RegisterInstance<IUserDialogs>(UserDialogs.Instance);
+            containerRegistry.RegisterForNavigation<NavigationPage>();
+            containerRegistry.RegisterForNavigation<AdapterPage>();
         }
 
         public App(IPlatformInitializer initializer):base(initializer)

@@ -11,9 +11,7 @@ using ReactiveUI;
 using System.Windows.Input;
 using Plugin.BLE.Abstractions.EventArgs;
 using Prism.Navigation;
-using Prism.Services;
 using System.IO;
-using MotorNet.Utility.DTO;
 using ReactiveUI.Fody.Helpers;
 
 namespace MotorNet
