@@ -91,8 +91,8 @@ namespace MotorNet
 				AddOrUpdateDevice(connectedDevice);
 			}
 
-			// A new token source is made on every scan and is never cancelled here, so turning the
-			// toggle off does not stop the scan.
+			// A new token source is made on every scan; turning the toggle off cancels it, which
+			// stops the scan.
 			_cancellationTokenSource = new CancellationTokenSource();
 
 			await (adapter.StartScanningForDevicesAsync(cancellationToken: _cancellationTokenSource.Token));
@@ -127,6 +127,7 @@ namespace MotorNet
 				  if (IsScanning)
 				  {
 					  IsScanning = false;
+					  _cancellationTokenSource?.Cancel();
 					  if (App.CN)
 						  CmdName = "扫描";
 					  else
@@ -150,10 +151,13 @@ namespace MotorNet
 
 		public override void OnNavigatingTo(INavigationParameters parameters)
 		{
-			// Registration happens on every navigation to the page, so returning to it adds the
-			// same handlers to the adapter again.
+			// Registration happens on every navigation to the page; each handler is removed first,
+			// so returning to it does not add the same handlers to the adapter again.
 			base.OnNavigatedTo(parameters);
 			adapter = CrossBluetoothLE.Current.Adapter;
+			adapter.DeviceDiscovered -= OnDeviceDiscovered;
+			adapter.DeviceDisconnected -= OnDeviceDisconnected;
+			adapter.DeviceConnectionLost -= OnDeviceConnectionLost;
 			adapter.DeviceDiscovered += OnDeviceDiscovered;
 			adapter.DeviceDisconnected += OnDeviceDisconnected;
 			adapter.DeviceConnectionLost += OnDeviceConnectionLost;
@@ -199,14 +203,14 @@ namespace MotorNet
 		{
 			base.OnAppearing();
 
-			// The button label is reset here on every appearance, so it shows Scan and does not
-			// reflect a scan that is still running.
-			IsScanning = false;
+			// The toggle and its label follow the adapter, so a scan that is still running shows
+			// Stop.
+			IsScanning = adapter.IsScanning;
 
 			if (App.CN)
-				CmdName = "扫描";
+				CmdName = IsScanning ? "停止" : "扫描";
 			else
-				CmdName = "Scan";
+				CmdName = IsScanning ? "Stop" : "Scan";
 
 			if (App.CN)
 				FileName = "升级文件：" + App.fileName;
