@@ -62,7 +62,7 @@ namespace Plugin.BLE
 
     public class BluetoothLE
     {
-        public Adapter Adapter { get; } = new Adapter();
+        public Adapter Adapter { get; set; } = new Adapter();
     }
 
     public class Device : IDevice
@@ -87,9 +87,9 @@ namespace Plugin.BLE
         const int ScanTimeout = 10000;
         int scans;
 
-        public List<Device> InRange { get; } = new List<Device>();
+        readonly List<Device> inRange = new List<Device>();
         public bool IsScanning { get; private set; }
-        public IReadOnlyList<IDevice> ConnectedDevices => InRange.Where(d => d.State == DeviceState.Connected).ToList();
+        public IReadOnlyList<IDevice> ConnectedDevices => inRange.Where(d => d.State == DeviceState.Connected).ToList();
 
         public event EventHandler<DeviceEventArgs> DeviceDiscovered;
         public event EventHandler<DeviceEventArgs> DeviceDisconnected;
@@ -97,7 +97,7 @@ namespace Plugin.BLE
 
         public void ComeInRange(Device device)
         {
-            InRange.Add(device);
+            inRange.Add(device);
             if (IsScanning && device.State != DeviceState.Connected)
                 DeviceDiscovered?.Invoke(this, new DeviceEventArgs { Device = device });
         }
@@ -120,7 +120,7 @@ namespace Plugin.BLE
             IsScanning = true;
             try
             {
-                foreach (var device in InRange.Where(d => d.State != DeviceState.Connected).ToList())
+                foreach (var device in inRange.Where(d => d.State != DeviceState.Connected).ToList())
                     DeviceDiscovered?.Invoke(this, new DeviceEventArgs { Device = device });
                 await Task.Delay(ScanTimeout, cancellationToken);
             }

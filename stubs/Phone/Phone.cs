@@ -4,9 +4,11 @@ using System;
 using System.Collections.Generic;
 using System.Globalization;
 using System.Linq;
+using System.Reactive.Concurrency;
 using System.Text;
 using Plugin.BLE;
 using Plugin.BLE.Abstractions;
+using ReactiveUI;
 using Xamarin.Forms;
 using Device = Plugin.BLE.Device;
 
@@ -19,6 +21,9 @@ namespace MotorNet.Host
         public Phone(string fileName, string lang)
         {
             Forms.Init();
+            // ReactiveUI's main thread is the phone's, the one that reads the commands (its
+            // platform build would post to the UI thread).
+            RxApp.MainThreadScheduler = CurrentThreadScheduler.Instance;
             App = new App(fileName, lang);
             App.SendStart();
             App.MainPage.SendAppearing();

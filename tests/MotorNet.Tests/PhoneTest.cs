@@ -7,7 +7,7 @@ using Xunit;
 
 namespace MotorNet.Tests
 {
-    // Each test starts the app as the phone does, with its own LocalApplicationData folder, an empty
+    // Each test starts the app as the phone does, with its own LocalApplicationData folder, a new
     // radio and the console captured; a dialog's question takes its answer from Console.In.
     public abstract class PhoneTest
     {
@@ -18,7 +18,7 @@ namespace MotorNet.Tests
         {
             Environment.SetEnvironmentVariable("XDG_DATA_HOME", Home);
             Console.SetOut(Output);
-            CrossBluetoothLE.Current.Adapter.InRange.Clear();
+            CrossBluetoothLE.Current.Adapter = new Adapter();
         }
 
         protected string DataFile(string name) => Path.Combine(Home, name);
