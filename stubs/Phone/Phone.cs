@@ -77,8 +77,7 @@ namespace MotorNet.Host
                     Visible(Screen).OfType<Entry>().ElementAt(int.Parse(words[1])).Text = rest.Substring(words[1].Length).Trim();
                     break;
                 case "pick":
-                    var list = Visible(Screen).OfType<ListView>().First();
-                    list.SelectedItem = Items(list).ElementAt(int.Parse(words[1]));
+                    List.SelectedItem = Items(List).ElementAt(int.Parse(words[1]));
                     break;
                 case "radio":
                     var state = words.Length > 3 && words[3] == "connected" ? DeviceState.Connected : DeviceState.Disconnected;
@@ -96,7 +95,9 @@ namespace MotorNet.Host
             return true;
         }
 
-        Device RowDevice(int row) => (Device)((ScanResultViewModel)Items(Visible(Screen).OfType<ListView>().First()).ElementAt(row)).Device;
+        ListView List => Visible(Screen).OfType<ListView>().First();
+
+        Device RowDevice(int row) => (Device)((ScanResultViewModel)Items(List).ElementAt(row)).Device;
 
         static IEnumerable<object> Items(ListView list) => list.ItemsSource?.Cast<object>() ?? Enumerable.Empty<object>();
 
