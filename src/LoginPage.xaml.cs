@@ -28,6 +28,7 @@ namespace MotorNet
         public string phoneNumber = "13800000000";                      // 手机号码
         int timecnt = 60;
         string verify;
+        string verifyphone;                                             // 验证码发往的手机号码
         RandomNumberGenerator r1;
         int validtimecnt = 310;
 
@@ -138,6 +139,7 @@ namespace MotorNet
             request.AddQueryParameters("TemplateCode", templecode);
             int rcv = NextCode();
             verify = rcv.ToString();
+            verifyphone = phone;
             request.AddQueryParameters("TemplateParam", "{\"code\":\"" + verify + "\"}");
             try
             {
@@ -173,7 +175,7 @@ namespace MotorNet
                             {
                                 if (Password.Text.Equals(ConfirmPassword.Text))
                                 {
-                                    if (VerifyCode.Text.Equals(verify))
+                                    if (VerifyCode.Text.Equals(verify) && PhoneNumber.Text.Equals(verifyphone))
                                     {
                                         App.Confirm_password = Password.Text;   // password
                                         App.Confirm_PhoneNumber = PhoneNumber.Text;
@@ -249,7 +251,7 @@ namespace MotorNet
                                     {
                                         if (Password.Text.Equals(ConfirmPassword.Text))
                                         {
-                                            if (VerifyCode.Text.Equals(verify))
+                                            if (VerifyCode.Text.Equals(verify) && PhoneNumber.Text.Equals(verifyphone))
                                             {
                                                 App.Confirm_password = Password.Text;   // password
                                                 App.Confirm_PhoneNumber = PhoneNumber.Text;
@@ -286,7 +288,7 @@ namespace MotorNet
                             {
                                 if (Password.Text.Equals(ConfirmPassword.Text))
                                 {
-                                    if (VerifyCode.Text.Equals(verify))
+                                    if (VerifyCode.Text.Equals(verify) && PhoneNumber.Text.Equals(verifyphone))
                                     {
                                         App.Confirm_password = Password.Text;   // password
                                         App.Confirm_PhoneNumber = PhoneNumber.Text;

@@ -47,6 +47,10 @@ namespace MotorNet.Tests
             phone.Do("type 1 1234");
             phone.Do("type 2 1234");
             phone.Do("type 3 " + SmsCode(phone));
+            phone.Do("type 0 13912345678");
+            phone.Do("tap 抄下并记住序列号再注册");
+            Assert.Equal("[alert] 请输入正确的手机验证码", LastAlert());
+            phone.Do("type 0 13812345678");
             phone.Do("tap 抄下并记住序列号再注册");
 
             AssertClosed(phone);
