@@ -82,6 +82,10 @@ namespace MotorNet
 
         private void ListView_ItemSelected(object sender, SelectedItemChangedEventArgs e)
         {
+            // A cleared selection (the list dropping a removed entry) keeps the pick; both buttons
+            // clear it themselves.
+            if (e.SelectedItem == null)
+                return;
             selectedFile = (DownloadFile)e.SelectedItem;
             // App.fileName takes the full stored path, not the display name, and is reset to ""
             // whenever the entry is removed.

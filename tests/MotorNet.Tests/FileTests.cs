@@ -1,5 +1,6 @@
 using System.IO;
 using MotorNet.Host;
+using Xamarin.Forms;
 using Xunit;
 
 namespace MotorNet.Tests
@@ -26,6 +27,9 @@ namespace MotorNet.Tests
             phone.Do("tap 从列表中移除");
             Assert.Equal(new[] { m1 }, File.ReadAllLines(DataFile("downloadfiles.txt")));
             Assert.True(File.Exists(m2));
+            // The platform's list clears its selection when the picked entry goes.
+            phone.Screen.FindByName<ListView>("FileListView").SelectedItem = null;
+            Assert.Equal("", App.fileName);
 
             phone.Do("pick 0");
             Answer("确认删除");
