@@ -111,7 +111,7 @@ namespace MotorNet
                     verify = rcv.ToString();
                 }
 
-                return true; // True = Repeat again, False = Stop the timer
+                return Navigation.ModalStack.Contains(this); // True = Repeat again while the page is open, False = Stop the timer
             });
         }
 
