@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using MotorNet.Host;
 using Plugin.BLE;
 using Xunit;
@@ -57,7 +58,8 @@ namespace MotorNet.Tests
             Assert.True(adapter.IsScanning);
 
             phone.Do("tap 停止");
-            Assert.False(adapter.IsScanning);
+            // The cancelled scan ends in its await's continuation, which may run a moment later.
+            Assert.True(SpinWait.SpinUntil(() => !adapter.IsScanning, 2000));
         }
 
         [Fact]
