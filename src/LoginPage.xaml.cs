@@ -150,10 +150,12 @@ namespace MotorNet
             catch (ServerException e)
             {
                 Console.WriteLine(e);
+                UserDialogs.Instance.Alert(e.Message);      // 短信未发出
             }
             catch (ClientException e)
             {
                 Console.WriteLine(e);
+                UserDialogs.Instance.Alert(e.Message);      // 短信未发出
             }
 
 
