@@ -95,7 +95,15 @@ namespace MotorNet
 			// stops the scan.
 			_cancellationTokenSource = new CancellationTokenSource();
 
-			await (adapter.StartScanningForDevicesAsync(cancellationToken: _cancellationTokenSource.Token));
+			try
+			{
+				await (adapter.StartScanningForDevicesAsync(cancellationToken: _cancellationTokenSource.Token));
+			}
+			catch (Exception e)
+			{
+				// A scan that fails (Bluetooth off, no permission) goes to the app's exception handler.
+				RxApp.DefaultExceptionHandler.OnNext(e);
+			}
 		}
 
 
@@ -142,8 +150,8 @@ namespace MotorNet
 					  else
 						  CmdName = "Stop";
 
-					  // The scan runs as fire-and-forget async void, so an exception thrown inside
-					  // it is not caught by the command.
+					  // The scan runs as fire-and-forget async void, so it hands its own failure to
+					  // the app's exception handler; the command does not see it.
 					  ScanForDevices();
 				  }
 			  });
