@@ -12,7 +12,6 @@ using System.Windows.Input;
 using Plugin.BLE.Abstractions.EventArgs;
 using Prism.Navigation;
 using System.IO;
-using ReactiveUI.Fody.Helpers;
 
 namespace MotorNet
 {
@@ -23,7 +22,6 @@ namespace MotorNet
 		public ObservableCollection<ScanResultViewModel> DeviceResults { get; } = new ObservableCollection<ScanResultViewModel>();
 
 		private string fileName;
-		[Reactive]
 		public string FileName
 		{
 			get => this.fileName;
@@ -36,7 +34,6 @@ namespace MotorNet
 		public ICommand SelectFile { get; }
 
 		private string cmdName;
-		[Reactive]
 		public string CmdName
 		{
 			get => this.cmdName;
@@ -44,7 +41,6 @@ namespace MotorNet
 		}
 
 		private string title;
-		[Reactive]
 		public string Title
 		{
 			get => this.title;
@@ -52,7 +48,6 @@ namespace MotorNet
 		}
 
 		private bool isScanning;
-		[Reactive]
 		public bool IsScanning
 		{
 			get => this.isScanning;
@@ -60,7 +55,6 @@ namespace MotorNet
 		}
 
 		private bool isConnect;
-		[Reactive]
 		public bool IsConnect
 		{
 			get => this.isConnect;

@@ -1,7 +1,6 @@
 using Plugin.BLE.Abstractions;
 using Plugin.BLE.Abstractions.Contracts;
 using ReactiveUI;
-using ReactiveUI.Fody.Helpers;
 
 namespace MotorNet
 {
@@ -10,7 +9,6 @@ namespace MotorNet
 		public IDevice Device { get; private set; }
 
 		private string name;
-		[Reactive]
 		public string Name
 		{
 			get => this.name;
@@ -18,7 +16,6 @@ namespace MotorNet
 		}
 
 		private int rssi;
-		[Reactive]
 		public int Rssi
 		{
 			get => this.rssi;
@@ -26,7 +23,6 @@ namespace MotorNet
 		}
 
 		private bool isConnected;
-		[Reactive]
 		public bool IsConnected
 		{
 			get => this.isConnected;
