@@ -51,7 +51,7 @@ namespace MotorNet
                     FindCommand.IsVisible = false;
                     DisplaySerialNumber.IsVisible = true;
                     SerialNumber.IsVisible = false;
-                    DisplaySerialNumber.Text = "内部序列号" + App.rcv_serialNumber.ToString();
+                    DisplaySerialNumber.Text = "内部序列号" + App.rcv_serialNumber;
                     FindByPhoneCommand.IsVisible = false;
                     break;
                 case 2:                         //控制器登录
@@ -107,8 +107,7 @@ namespace MotorNet
                     validtimecnt++;
                 else
                 {
-                    int rcv = NextCode();
-                    verify = rcv.ToString();
+                    verify = NextCode().ToString();
                 }
 
                 return Navigation.ModalStack.Contains(this); // True = Repeat again while the page is open, False = Stop the timer
@@ -137,8 +136,7 @@ namespace MotorNet
             request.AddQueryParameters("PhoneNumbers", phone);
             request.AddQueryParameters("SignName", signName);
             request.AddQueryParameters("TemplateCode", templecode);
-            int rcv = NextCode();
-            verify = rcv.ToString();
+            verify = NextCode().ToString();
             verifyphone = phone;
             request.AddQueryParameters("TemplateParam", "{\"code\":\"" + verify + "\"}");
             try
@@ -336,18 +334,18 @@ namespace MotorNet
                     if (s.Contains(App.rcv_serialNumber))
                     {
                         isexist = true;
-                        File.AppendAllLines(recordpath, new[] { $"{rcv}" }, Encoding.UTF8);
+                        File.AppendAllLines(recordpath, new[] { rcv }, Encoding.UTF8);
                     }
                     else
                     {
-                        File.AppendAllLines(recordpath, new[] { $"{s}" }, Encoding.UTF8);
+                        File.AppendAllLines(recordpath, new[] { s }, Encoding.UTF8);
                     }
                 }
             }
 
             if (!isexist)
             {
-                File.AppendAllLines(recordpath, new[] { $"{rcv}" }, Encoding.UTF8);
+                File.AppendAllLines(recordpath, new[] { rcv }, Encoding.UTF8);
             }
         }
 
@@ -374,7 +372,7 @@ namespace MotorNet
                 {
                     timecnt = 0;
                     validtimecnt = 0;
-                    string rcv = SendSMS(PhoneNumber.Text);
+                    SendSMS(PhoneNumber.Text);
                     VerifyCmd.IsEnabled = false;
 
                 }
