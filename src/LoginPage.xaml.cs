@@ -29,13 +29,13 @@ namespace MotorNet
         int timecnt = 60;
         string verify;
         string verifyphone;                                             // 验证码发往的手机号码
-        RandomNumberGenerator r1;
+        RandomNumberGenerator randomNumberGenerator;
         int validtimecnt = 310;
 
         public LoginPage(int loginway)
 		{
 			InitializeComponent ();
-            r1 = RandomNumberGenerator.Create();
+            randomNumberGenerator = RandomNumberGenerator.Create();
 
             switch (loginway)
             {
@@ -117,7 +117,7 @@ namespace MotorNet
         private int NextCode()
         {
             byte[] bytes = new byte[4];
-            r1.GetBytes(bytes);
+            randomNumberGenerator.GetBytes(bytes);
             return 100000 + (int)(BitConverter.ToUInt32(bytes, 0) % 899999u);
         }
 
