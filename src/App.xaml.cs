@@ -48,7 +48,7 @@ namespace MotorNet
                 // to MotorNet.AdapterViewModel. Every "Page" in the full name is replaced,
                 // namespace included, and without an assembly name only this assembly and mscorlib
                 // are searched.
-                return Type.GetType($"{viewType.FullName.Replace("Page", "ViewModel")}");
+                return Type.GetType(viewType.FullName.Replace("Page", "ViewModel"));
             });
 
             
@@ -102,12 +102,12 @@ namespace MotorNet
                         // so each path is recorded once.
                         if (matchingLine == null)
                         {
-                            File.AppendAllLines(fn, new string[] { string.Format("{0}", fileName) }, Encoding.UTF8);
+                            File.AppendAllLines(fn, new string[] { fileName }, Encoding.UTF8);
                         }
                     }
                     else
                     {
-                        File.AppendAllLines(fn, new string[] { string.Format("{0}", fileName) }, Encoding.UTF8);
+                        File.AppendAllLines(fn, new string[] { fileName }, Encoding.UTF8);
                     }
                 }
 

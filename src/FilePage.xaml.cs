@@ -122,7 +122,7 @@ namespace MotorNet
                     System.IO.File.Delete(s);
                     foreach (DownloadFile f in Files)
                     {
-                        System.IO.File.AppendAllLines(s, new string[] { String.Format("{0}", f.path) }, Encoding.UTF8);
+                        System.IO.File.AppendAllLines(s, new string[] { f.path }, Encoding.UTF8);
                     }
                 }
             }
@@ -154,7 +154,7 @@ namespace MotorNet
                     System.IO.File.Delete(s);
                     foreach (DownloadFile f in Files)
                     {
-                        System.IO.File.AppendAllLines(s, new string[] { String.Format("{0}", f.path) }, Encoding.UTF8);
+                        System.IO.File.AppendAllLines(s, new string[] { f.path }, Encoding.UTF8);
                     }
                 }
             }
