@@ -91,7 +91,7 @@ namespace MotorNet
 
 			try
 			{
-				await (adapter.StartScanningForDevicesAsync(cancellationToken: _cancellationTokenSource.Token));
+				await adapter.StartScanningForDevicesAsync(cancellationToken: _cancellationTokenSource.Token);
 			}
 			catch (Exception e)
 			{
